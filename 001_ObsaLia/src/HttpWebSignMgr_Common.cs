@@ -125,6 +125,20 @@ namespace ObsaLia
     }
 
     /// <summary>
+    /// Data is whether to return the PDF, Data2 to Data4 whether to return each of the three sign
+    /// images.
+    /// </summary>
+    public class _RxMultiSignCompletedInfo
+    {
+        public int Command { get; set; }
+        public string Data { get; set; }
+        public string Data2 { get; set; }
+        public string Data3 { get; set; }
+        public string Data4 { get; set; }
+        public bool EnableCurrentWebPageSavedAsPDFBase64Data { get; set; }
+    }
+
+    /// <summary>
     /// ID picks one of several signature images on the canvas.
     /// </summary>
     public class _RxSaveMultiSignImageInfo

@@ -1324,7 +1324,7 @@ namespace ObsaLia
                 m_MMVAccessor_RequestCmdParameters = m_MMF_RequestCmdParameters.CreateViewAccessor();
             if ((m_MMF_RequestCmdParameters != null) && (m_MMVAccessor_RequestCmdParameters != null))
             {
-                byte[] dataBytes = Encoding.UTF8.GetBytes(strData);
+                byte[] dataBytes = System.Text.Encoding.UTF8.GetBytes(strData);
                 m_MMVAccessor_RequestCmdParameters.Write(0, (UInt16)dataBytes.Length);
                 m_MMVAccessor_RequestCmdParameters.WriteArray(2, dataBytes, 0, dataBytes.Length);
             }
@@ -1342,7 +1342,7 @@ namespace ObsaLia
                 ushort dataSize = m_MMVAccessor_ResponseCmdResults.ReadUInt16(0);
                 byte[] readBytes = new byte[dataSize];
                 m_MMVAccessor_ResponseCmdResults.ReadArray(2, readBytes, 0, readBytes.Length);
-                strData = Encoding.UTF8.GetString(readBytes);
+                strData = System.Text.Encoding.UTF8.GetString(readBytes);
             }
             return strData;
         }
@@ -1626,6 +1626,12 @@ namespace ObsaLia
                 renderUsedSignInkData.nY = nY;
                 renderUsedSignInkData.nPressure = nZ;
                 renderUsedSignInkData.nState = nS;
+
+                _SignCanvasObj currentSignCanvasObj = m_SignCanvasObjList[nIndex];
+                if (currentSignCanvasObj.signDataList == null)
+                    currentSignCanvasObj.signDataList = new List<_SignInkData>();
+                currentSignCanvasObj.signDataList.Add(new _SignInkData { nX = nX, nY = nY, nPressure = nZ, nState = nS });
+                m_SignCanvasObjList[nIndex] = currentSignCanvasObj;
             }
         }
 
