@@ -6,5 +6,7 @@ namespace MelneLor
 		LL_SUB_FUNC = 2,
 		LL_NORMAL_LOG = 3,
 		LL_TRACE_LOG = 4,
+		LL_ERROR = LL_SERIOUS_ERROR,
+		LL_NORMAL_ERROR = LL_SUB_FUNC,
 	}
 }

@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Newtonsoft.Json;
 using PdfSign;
 using MelneLor.Properties;
