@@ -1260,7 +1260,8 @@ namespace ObsaLia
                             SignObjManager.SignPad_UpdateCommandResult_CMDID_GET_SIGN_IMAGE_BASE64_DATA(string.Empty, string.Empty, string.Empty, string.Empty);
 
                         File.Delete(strOutputSignCanvasImageFilePath);
-                        File.Delete(m_strOutputSignPDFFilePath);
+                        if (!string.IsNullOrEmpty(m_strOutputSignPDFFilePath))
+                            File.Delete(m_strOutputSignPDFFilePath);
                         File.Delete(strPPSVGMgrSVGFilePath);
                         if (!string.IsNullOrEmpty(strOutputSignImageFilePath))
                             File.Delete(strOutputSignImageFilePath);
