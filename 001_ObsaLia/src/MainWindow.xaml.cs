@@ -2143,8 +2143,16 @@ namespace ObsaLia
         }
         private void DeleteLocalFile(string strToBeDeletedLocalFilePath)
         {
-            File.Delete(strToBeDeletedLocalFilePath);
-            SignObjManager.SignPad_UpdateCommandResult_CMDID_DELETE_LOCAL_FILE(true);
+            bool bResult = true;
+            try
+            {
+                File.Delete(strToBeDeletedLocalFilePath);
+            }
+            catch (Exception)
+            {
+                bResult = false;
+            }
+            SignObjManager.SignPad_UpdateCommandResult_CMDID_DELETE_LOCAL_FILE(bResult);
         }
 
         private string GetSignCanvasSVGImageBase64Data()

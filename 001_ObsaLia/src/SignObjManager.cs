@@ -999,7 +999,10 @@ namespace ObsaLia
         {
             DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_UPDATE_SIGN_CANVAS_INFO() enter, bResult = " + bResult);
 
-            m_nGetUpdateSignCanvasInfoResult = 1;
+            if (bResult)
+                m_nGetUpdateSignCanvasInfoResult = 1;
+            else
+                m_nGetUpdateSignCanvasInfoResult = 0;
         }
         public static void SignPad_UpdateCommandResult_CMDID_UPDATE_SIGN_CANVAS_INFO(string strNewSignPNGBase64Data)
         {
@@ -1015,7 +1018,7 @@ namespace ObsaLia
         public static void SignPad_UpdateCommandResult_CMDID_CLEAR_SIGN_CANVAS_DATA(Int16 sErrorId)
         {
             DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_CLEAR_SIGN_CANVAS_DATA() enter, sErrorId = " + sErrorId);
-            m_nLastSignPadCommandID = Encoding.CMDID_UPDATE_SIGN_CANVAS_INFO;
+            m_nLastSignPadCommandID = Encoding.CMDID_CLEAR_SIGN_CANVAS_DATA;
             if (sErrorId == 0)
                 m_nGetClearSignCanvasDataResult = 1;
             else
@@ -1108,7 +1111,10 @@ namespace ObsaLia
         {
             DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_DELETE_LOCAL_FILE() enter, bResult = " + bResult);
 
-            m_nDeleteLocalFileResult = 1;
+            if (bResult)
+                m_nDeleteLocalFileResult = 1;
+            else
+                m_nDeleteLocalFileResult = 0;
         }
 
 

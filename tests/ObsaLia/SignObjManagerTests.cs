@@ -47,7 +47,7 @@ namespace Tests.ObsaLia
         [Fact]
         public void NewSignDataIsGivenInTurnThenProcessing()
         {
-            SignObjManager.SignPad_UpdateCommandResult_CMDID_CLEAR_SIGN_CANVAS_DATA(0);
+            SignObjManager.m_nLastSignPadCommandID = (int)MainWindow.CMDIDList.CMDID_UPDATE_SIGN_CANVAS_INFO;
             SignObjManager.SignPad_UpdateCommandResult_CMDID_UPDATE_SIGN_CANVAS_INFO("first");
             SignObjManager.SignPad_UpdateCommandResult_CMDID_UPDATE_SIGN_CANVAS_INFO("second");
 
@@ -57,6 +57,25 @@ namespace Tests.ObsaLia
             Assert.Equal("first", result.Data);
             Assert.Equal("second", SignPadResult().Data);
             Assert.Equal(ResultCode.PROCESSING, SignPadResult().Result);
+        }
+
+        [Fact]
+        public void ClearResultIsGivenForTheClear()
+        {
+            SignObjManager.SignPad_UpdateCommandResult_CMDID_CLEAR_SIGN_CANVAS_DATA(0);
+
+            DalvoRoEvent result = SignPadResult();
+            Assert.Equal((int)MainWindow.CMDIDList.CMDID_CLEAR_SIGN_CANVAS_DATA, result.Command);
+            Assert.Equal(ResultCode.SUCCESS, result.Result);
+        }
+
+        [Fact]
+        public void FailedDeleteOfLocalFileIsFailed()
+        {
+            SignObjManager.m_nLastSignPadCommandID = (int)MainWindow.CMDIDList.CMDID_DELETE_LOCAL_FILE;
+            SignObjManager.SignPad_UpdateCommandResult_CMDID_DELETE_LOCAL_FILE(false);
+
+            Assert.Equal(ResultCode.FAILED, SignPadResult().Result);
         }
 
         [Fact]
