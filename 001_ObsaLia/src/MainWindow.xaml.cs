@@ -1259,10 +1259,12 @@ namespace ObsaLia
                         else
                             SignObjManager.SignPad_UpdateCommandResult_CMDID_GET_SIGN_IMAGE_BASE64_DATA(string.Empty, string.Empty, string.Empty, string.Empty);
 
-                        File.Delete(strOutputSignCanvasImageFilePath);
+                        if (!string.IsNullOrEmpty(strOutputSignCanvasImageFilePath))
+                            File.Delete(strOutputSignCanvasImageFilePath);
                         if (!string.IsNullOrEmpty(m_strOutputSignPDFFilePath))
                             File.Delete(m_strOutputSignPDFFilePath);
-                        File.Delete(strPPSVGMgrSVGFilePath);
+                        if (!string.IsNullOrEmpty(strPPSVGMgrSVGFilePath))
+                            File.Delete(strPPSVGMgrSVGFilePath);
                         if (!string.IsNullOrEmpty(strOutputSignImageFilePath))
                             File.Delete(strOutputSignImageFilePath);
                         m_strSignImageBase64Data = string.Empty;
@@ -1301,8 +1303,10 @@ namespace ObsaLia
                         else
                             SignObjManager.SignPad_UpdateCommandResult_CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA(string.Empty, string.Empty, string.Empty);
 
-                        File.Delete(strOutputSignCanvasImageFilePath);
-                        File.Delete(strPPSVGMgrSVGFilePath);
+                        if (!string.IsNullOrEmpty(strOutputSignCanvasImageFilePath))
+                            File.Delete(strOutputSignCanvasImageFilePath);
+                        if (!string.IsNullOrEmpty(strPPSVGMgrSVGFilePath))
+                            File.Delete(strPPSVGMgrSVGFilePath);
                         if (!string.IsNullOrEmpty(strOutputSignImageFilePath))
                             File.Delete(strOutputSignImageFilePath);
                         m_strSignImageBase64Data = string.Empty;
@@ -1497,6 +1501,7 @@ namespace ObsaLia
                                 blackPen.DashCap = System.Drawing.Drawing2D.DashCap.Round;
                                 blackPen.LineJoin = System.Drawing.Drawing2D.LineJoin.Round;
                                 g.DrawLine(blackPen, new System.Drawing.PointF((float)realLastRawX, (float)realLastRawY), new System.Drawing.PointF((float)realX, (float)realY));
+                                blackPen.Dispose();
 
                                 currentSignCanvasObj.nLastRawX = signInkData.nX;
                                 currentSignCanvasObj.nLastRawY = signInkData.nY;
@@ -1597,7 +1602,7 @@ namespace ObsaLia
                     }
                 }
 
-                currentSignCanvasObj.nLastRenderSignDataIndex = nTotalSignInkDataCount - 1;
+                currentSignCanvasObj.nLastRenderSignDataIndex = Math.Max(0, nTotalSignInkDataCount - 1);
                 m_SignCanvasObjList[nIndex] = currentSignCanvasObj;
                 DebugWriter.WriteLog(string.Format("StartRenderSignData(), currentSignCanvasObj.nLastRenderSignDataIndex={0}", currentSignCanvasObj.nLastRenderSignDataIndex));
             }
