@@ -49,7 +49,7 @@ namespace ObsaLia.Class
 		}
         public static void WriteLogWithByteArray(byte[] byte_array, String logtitle)
         {
-            if ( myListener == null ) return;
+            if ( !bOn ) return;
 
             String logText = "";
             for (int i = 0; i < byte_array.Length; i++)

@@ -43,7 +43,7 @@ namespace ObsaLia.Class
                 sw = new StreamWriter(logPath, true);
             }
 
-            sw.WriteLine("[" + DateTime.Now.ToString("yyyy/MM/dd hh:mm:ss.ffff") + "] " + s);
+            sw.WriteLine("[" + DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.ffff") + "] " + s);
             sw.Close();
             sw = null;
         }
