@@ -79,10 +79,9 @@ namespace MelneLor
             // Elevated and normal instances use separate mutex names, so each kind is limited to
             // one instance on its own.
             string mutexName = isAdmin ? MUTEX_ADMIN : MUTEX_NORMAL;
-            // The constructor already asks for initial ownership. WaitOne with zero timeout then
-            // checks ownership without blocking; a mutex can be acquired again by the thread that
-            // owns it.
-            using (mutex = new Mutex(true, mutexName))
+            // The constructor asks for no initial ownership. WaitOne with zero timeout then takes
+            // the mutex without blocking, so it is owned once and one release frees it.
+            using (mutex = new Mutex(false, mutexName))
             {
                 bool takenOwnerShip;
                 try
@@ -127,7 +126,7 @@ namespace MelneLor
         }
 
         /// <summary>
-        /// Lets the settings window free the single-instance lock before starting an elevated copy.
+        /// Lets the settings window free the single-instance lock once it has started an elevated copy.
         /// It is called on the UI thread that acquired the mutex, which ReleaseMutex requires.
         /// </summary>
         public void ForceReleaseMutex()

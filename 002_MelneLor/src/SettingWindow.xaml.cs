@@ -41,10 +41,10 @@ namespace MelneLor
 
         private void TbPort_OnTextChanged(object sender, TextChangedEventArgs e)
         {
-            // Any text that does not parse as an int is replaced by the last accepted value, so
-            // port always holds the most recent valid entry. Setting Text here raises this handler
-            // again, and the second pass parses.
-            if (int.TryParse(tbPort.Text, out int p))
+            // Any text that is not a port number from 1 to 65535 is replaced by the last accepted
+            // value, so port always holds the most recent valid entry. Setting Text here raises
+            // this handler again, and the second pass parses.
+            if (int.TryParse(tbPort.Text, out int p) && p >= 1 && p <= 65535)
             {
                 // The warning tracks the saved setting, not the port in use. Typing the saved
                 // value back hides the warning again.
@@ -134,12 +134,13 @@ namespace MelneLor
                     Logger.WriteLog("Setting", LOG_LEVEL.LL_NORMAL_LOG, "Restarting as admin...");
                     try
                     {
-                        // The mutex must be released before the elevated copy starts, or that copy
-                        // may find it held and close. Shutdown comes last, so a failed or
-                        // cancelled elevation leaves this instance running.
+                        // The settings are saved before the elevated copy starts, so it reads them.
+                        // The mutex is released and Shutdown comes only after StartAdmin, so a
+                        // failed or cancelled elevation leaves this instance running and holding it.
                         App aa = Application.Current as App;
-                        aa.ForceReleaseMutex();
+                        Settings.Default.Save();
                         Globals.StartAdmin();
+                        aa.ForceReleaseMutex();
                         aa.Shutdown(0);
                     }
                     catch (Win32Exception ex)
