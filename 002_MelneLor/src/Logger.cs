@@ -144,7 +144,7 @@ namespace MelneLor
         {
             try
             {
-                RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(SUBKEY_PATH, writable: true);    // register only in current user
+                using RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(SUBKEY_PATH, writable: true);    // register only in current user
                 if (hkcu != null)
                 {
                     var o = hkcu.GetValue("LogLevel");

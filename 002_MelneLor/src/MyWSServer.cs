@@ -266,7 +266,7 @@ namespace MelneLor
             {
                 Console.WriteLine(ex);
                 WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, "SaveTempImage error: " + ex);
-                return null;
+                throw;
             }
         }
 
