@@ -40,7 +40,7 @@ namespace MelneLor
 
         protected override void OnMessage(MessageEventArgs e)
         {
-            var returnPara = new WSRetunParam();
+            var returnPara = new WSRetunParam { Command = Command.SignEnd };
             try
             {
                 WSParam param = JsonConvert.DeserializeObject<WSParam>(e.Data);
@@ -156,7 +156,6 @@ namespace MelneLor
                 Console.WriteLine(ex);
                 WriteLog(LOG_LEVEL.LL_SERIOUS_ERROR, $"OnMessage error: {ex}\nSocket data: {e.Data}");
 
-                returnPara.Command = Command.SignEnd;
                 returnPara.Data = ex.Message;
                 returnPara.ErrorCode = ErrorCode.E_INVALID_PARAMETER.ToString();
             }
