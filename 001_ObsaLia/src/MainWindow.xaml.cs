@@ -1329,7 +1329,7 @@ namespace ObsaLia
                 m_MMVAccessor_RequestCmdParameters = m_MMF_RequestCmdParameters.CreateViewAccessor();
             if ((m_MMF_RequestCmdParameters != null) && (m_MMVAccessor_RequestCmdParameters != null))
             {
-                byte[] dataBytes = System.Text.Encoding.UTF8.GetBytes(strData);
+                byte[] dataBytes = Encoding.UTF8.GetBytes(strData);
                 m_MMVAccessor_RequestCmdParameters.Write(0, (UInt16)dataBytes.Length);
                 m_MMVAccessor_RequestCmdParameters.WriteArray(2, dataBytes, 0, dataBytes.Length);
             }
@@ -1347,7 +1347,7 @@ namespace ObsaLia
                 ushort dataSize = m_MMVAccessor_ResponseCmdResults.ReadUInt16(0);
                 byte[] readBytes = new byte[dataSize];
                 m_MMVAccessor_ResponseCmdResults.ReadArray(2, readBytes, 0, readBytes.Length);
-                strData = System.Text.Encoding.UTF8.GetString(readBytes);
+                strData = Encoding.UTF8.GetString(readBytes);
             }
             return strData;
         }

@@ -95,55 +95,55 @@ namespace ObsaLia
             DebugWriter.WriteLog("Console_Command(), nCommandID = " + nCommand);
             switch (nCommand)
             {
-                case Encoding.CMDID_INITIAL:
+                case CommandID.CMDID_INITIAL:
                     {
                         DebugWriter.WriteLog("Console_Command(), Rx CMDID_INITIAL...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
                         string strData = basicInfo.Data;
 
                         m_nSignPadConnected = -1;
-                        m_nLastConsoleCommandID = Encoding.CMDID_INITIAL;
+                        m_nLastConsoleCommandID = CommandID.CMDID_INITIAL;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_UNINITIAL:
+                case CommandID.CMDID_UNINITIAL:
                     {
                         DebugWriter.WriteLog("Console_Command(), Rx CMDID_UNINITIAL...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
                         string strData = basicInfo.Data;
-                        m_nLastConsoleCommandID = Encoding.CMDID_UNINITIAL;
+                        m_nLastConsoleCommandID = CommandID.CMDID_UNINITIAL;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_PUSH_WEBPAGE_TO_SIGNPAD:
+                case CommandID.CMDID_PUSH_WEBPAGE_TO_SIGNPAD:
                     {
                         DebugWriter.WriteLog("Console_Command(), Rx CMDID_PUSH_WEBPAGE_TO_SIGNPAD...");
                         _RxPushWebPageToSignPadInfo pushWebPageToSignPadInfo = JsonConvert.DeserializeObject<_RxPushWebPageToSignPadInfo>(jsondata);
                         m_nPushWebPageType = pushWebPageToSignPadInfo.Data.type;
                         m_strURL = pushWebPageToSignPadInfo.Data.url;
                         m_nGetPushWebPageToSignPadResult = -1;
-                        m_nLastConsoleCommandID = Encoding.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
+                        m_nLastConsoleCommandID = CommandID.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_GET_VERSION:
+                case CommandID.CMDID_GET_VERSION:
                     {
                         DebugWriter.WriteLog("Console_Command(), Rx CMDID_GET_VERSION...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
                         string strData = basicInfo.Data;
                         m_nGetVersionResult = -1;
                         m_strVersion = string.Empty;
-                        m_nLastConsoleCommandID = Encoding.CMDID_GET_VERSION;
+                        m_nLastConsoleCommandID = CommandID.CMDID_GET_VERSION;
                     }
                     break;
-                case Encoding.CMDID_GET_SIGNPAD_ID:
+                case CommandID.CMDID_GET_SIGNPAD_ID:
                     {
                         DebugWriter.WriteLog("Console_Command(), Rx CMDID_GET_SIGNPAD_ID...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
                         string strData = basicInfo.Data;
                         m_nGetSignPadIDResult = -1;
                         m_strSignPadID = string.Empty;
-                        m_nLastConsoleCommandID = Encoding.CMDID_GET_SIGNPAD_ID;
+                        m_nLastConsoleCommandID = CommandID.CMDID_GET_SIGNPAD_ID;
                         bSetMainEvent = true;
                     }
                     break;
@@ -173,7 +173,7 @@ namespace ObsaLia
 
             switch (m_nLastConsoleCommandID)
             {
-                case Encoding.CMDID_INITIAL:
+                case CommandID.CMDID_INITIAL:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastConsoleCommandID;
@@ -196,7 +196,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_UNINITIAL:
+                case CommandID.CMDID_UNINITIAL:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastConsoleCommandID;
@@ -215,7 +215,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_PUSH_WEBPAGE_TO_SIGNPAD:
+                case CommandID.CMDID_PUSH_WEBPAGE_TO_SIGNPAD:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastConsoleCommandID;
@@ -377,7 +377,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_GET_VERSION:
+                case CommandID.CMDID_GET_VERSION:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastConsoleCommandID;
@@ -401,7 +401,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_GET_SIGNPAD_ID:
+                case CommandID.CMDID_GET_SIGNPAD_ID:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastConsoleCommandID;
@@ -452,27 +452,27 @@ namespace ObsaLia
             DebugWriter.WriteLog("SignPad_Command(), nCommandID = " + nCommand);
             switch (nCommand)
             {
-                case Encoding.CMDID_ENABLE_SIGNPAD_MOUSE:
+                case CommandID.CMDID_ENABLE_SIGNPAD_MOUSE:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_ENABLE_SIGNPAD_MOUSE...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
                         m_bEnableSignPadMouse = Convert.ToBoolean(basicInfo.Data);
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_ENABLE_SIGNPAD_MOUSE;
+                        m_nLastSignPadCommandID = CommandID.CMDID_ENABLE_SIGNPAD_MOUSE;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_SERVICE_REVIEWS_COMPLETED:
+                case CommandID.CMDID_SERVICE_REVIEWS_COMPLETED:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_SERVICE_REVIEWS_COMPLETED...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
                         m_nServiceReviewScore = Convert.ToInt32(basicInfo.Data);
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_SERVICE_REVIEWS_COMPLETED;
+                        m_nLastSignPadCommandID = CommandID.CMDID_SERVICE_REVIEWS_COMPLETED;
                         bSetSignPadEvent = true;
                     }
                     break;
-                case Encoding.CMDID_UPDATE_SIGN_CANVAS_INFO:
+                case CommandID.CMDID_UPDATE_SIGN_CANVAS_INFO:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_UPDATE_SIGN_CANVAS_INFO...");
                         _RxUpdateSignCanvasInfo pushUpdateSignCanvasInfo = JsonConvert.DeserializeObject<_RxUpdateSignCanvasInfo>(jsondata);
@@ -494,20 +494,20 @@ namespace ObsaLia
                             nID, nPenWidthLevel, nPenStyle, nLeft, nTop, nWidth, nHeight);
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_UPDATE_SIGN_CANVAS_INFO, " + jsondata2);
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_UPDATE_SIGN_CANVAS_INFO;
+                        m_nLastSignPadCommandID = CommandID.CMDID_UPDATE_SIGN_CANVAS_INFO;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_CLEAR_SIGN_CANVAS_DATA:
+                case CommandID.CMDID_CLEAR_SIGN_CANVAS_DATA:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_CLEAR_SIGN_CANVAS_DATA...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_CLEAR_SIGN_CANVAS_DATA;
+                        m_nLastSignPadCommandID = CommandID.CMDID_CLEAR_SIGN_CANVAS_DATA;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA:
+                case CommandID.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
@@ -519,11 +519,11 @@ namespace ObsaLia
                             m_bEnableDateTimeInfo = Convert.ToBoolean(strData);
                         }
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA;
+                        m_nLastSignPadCommandID = CommandID.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_GET_SIGN_IMAGE_BASE64_DATA:
+                case CommandID.CMDID_GET_SIGN_IMAGE_BASE64_DATA:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_GET_SIGN_IMAGE_BASE64_DATA...");
                         _RxSaveImageInfo saveImageInfo = JsonConvert.DeserializeObject<_RxSaveImageInfo>(jsondata);
@@ -532,11 +532,11 @@ namespace ObsaLia
                         m_nCropImageHorizontalMargin = saveImageInfo.CropImageHorizontalMargin;
                         m_nCropImageVerticalMargin = saveImageInfo.CropImageVerticalMargin;
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_GET_SIGN_IMAGE_BASE64_DATA;
+                        m_nLastSignPadCommandID = CommandID.CMDID_GET_SIGN_IMAGE_BASE64_DATA;
                         bSetMainEvent = true;
                     }
                     break;
-                case Encoding.CMDID_SIGN_COMPLETED:
+                case CommandID.CMDID_SIGN_COMPLETED:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_SIGN_COMPLETED...");
                         _RxBasicInfo pushSignCompletedInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
@@ -547,11 +547,11 @@ namespace ObsaLia
                             m_bReturnSignImageBase64Data, m_bReturnPDFBase64Data);
                         DebugWriter.WriteLog("SignPad_Command(), " + jsondata2);
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_SIGN_COMPLETED;
+                        m_nLastSignPadCommandID = CommandID.CMDID_SIGN_COMPLETED;
                         bSetSignPadEvent = true;
                     }
                     break;
-                case Encoding.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA:
+                case CommandID.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA...");
                         
@@ -564,7 +564,7 @@ namespace ObsaLia
                             m_bEnableDateTimeInfo = saveMultiSignImageInfo.EnableDateTimeInfo;
                             DebugWriter.WriteLog("SignPad_Command(), m_bEnableDateTimeInfo=" + m_bEnableDateTimeInfo);
 
-                            m_nLastSignPadCommandID = Encoding.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA;
+                            m_nLastSignPadCommandID = CommandID.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA;
                             bSetMainEvent = true;
                         }
                         else
@@ -574,16 +574,16 @@ namespace ObsaLia
                         }
                     }
                     break;
-                case Encoding.CMDID_DELETE_LOCAL_FILE:
+                case CommandID.CMDID_DELETE_LOCAL_FILE:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_DELETE_LOCAL_FILE...");
                         _RxBasicInfo basicInfo = JsonConvert.DeserializeObject<_RxBasicInfo>(jsondata);
                         m_strToBeDeletedLocalFilePath = basicInfo.Data;
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_DELETE_LOCAL_FILE;
+                        m_nLastSignPadCommandID = CommandID.CMDID_DELETE_LOCAL_FILE;
                     }
                     break;
-                case Encoding.CMDID_MULTI_SIGN_COMPLETED:
+                case CommandID.CMDID_MULTI_SIGN_COMPLETED:
                     {
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_MULTI_SIGN_COMPLETED...");
                         _RxMultiSignCompletedInfo multiSignCompleted = JsonConvert.DeserializeObject<_RxMultiSignCompletedInfo>(jsondata);
@@ -598,7 +598,7 @@ namespace ObsaLia
                         strData = multiSignCompleted.Data4;
                         m_bReturnMultiSignImageBase64DataList[2] = Convert.ToBoolean(strData);
 
-                        m_nLastSignPadCommandID = Encoding.CMDID_MULTI_SIGN_COMPLETED;
+                        m_nLastSignPadCommandID = CommandID.CMDID_MULTI_SIGN_COMPLETED;
                         bSetSignPadEvent = true;
                     }
                     break;
@@ -632,7 +632,7 @@ namespace ObsaLia
 
             switch (m_nLastSignPadCommandID)
             {
-                case Encoding.CMDID_ENABLE_SIGNPAD_MOUSE:
+                case CommandID.CMDID_ENABLE_SIGNPAD_MOUSE:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -657,7 +657,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_SERVICE_REVIEWS_COMPLETED:
+                case CommandID.CMDID_SERVICE_REVIEWS_COMPLETED:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -682,7 +682,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_UPDATE_SIGN_CANVAS_INFO:
+                case CommandID.CMDID_UPDATE_SIGN_CANVAS_INFO:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -720,7 +720,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_CLEAR_SIGN_CANVAS_DATA:
+                case CommandID.CMDID_CLEAR_SIGN_CANVAS_DATA:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -745,7 +745,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA:
+                case CommandID.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -771,7 +771,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_GET_SIGN_IMAGE_BASE64_DATA:
+                case CommandID.CMDID_GET_SIGN_IMAGE_BASE64_DATA:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -800,7 +800,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_SIGN_COMPLETED:
+                case CommandID.CMDID_SIGN_COMPLETED:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -825,7 +825,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA:
+                case CommandID.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -854,7 +854,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_DELETE_LOCAL_FILE:
+                case CommandID.CMDID_DELETE_LOCAL_FILE:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -879,7 +879,7 @@ namespace ObsaLia
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
                     break;
-                case Encoding.CMDID_MULTI_SIGN_COMPLETED:
+                case CommandID.CMDID_MULTI_SIGN_COMPLETED:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
                         dalvoRoEvent.Command = m_nLastSignPadCommandID;
@@ -974,7 +974,7 @@ namespace ObsaLia
         {
             DebugWriter.WriteLog("Console_UpdateCommandResult_SignPadDeviceError() enter...");
 
-            m_nLastConsoleCommandID = Encoding.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
+            m_nLastConsoleCommandID = CommandID.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
             m_nGetPushWebPageToSignPadResult = 5;
         }
 
@@ -992,7 +992,7 @@ namespace ObsaLia
             DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_SERVICE_REVIEWS_COMPLETED() enter...");
 
             m_nGetServiceReviewsCompletedResult = 1;
-            m_nLastConsoleCommandID = Encoding.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
+            m_nLastConsoleCommandID = CommandID.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
             m_nGetPushWebPageToSignPadResult = 2;
         }
         public static void SignPad_UpdateCommandResult_CMDID_UPDATE_SIGN_CANVAS_INFO(bool bResult)
@@ -1018,7 +1018,7 @@ namespace ObsaLia
         public static void SignPad_UpdateCommandResult_CMDID_CLEAR_SIGN_CANVAS_DATA(Int16 sErrorId)
         {
             DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_CLEAR_SIGN_CANVAS_DATA() enter, sErrorId = " + sErrorId);
-            m_nLastSignPadCommandID = Encoding.CMDID_CLEAR_SIGN_CANVAS_DATA;
+            m_nLastSignPadCommandID = CommandID.CMDID_CLEAR_SIGN_CANVAS_DATA;
             if (sErrorId == 0)
                 m_nGetClearSignCanvasDataResult = 1;
             else
@@ -1042,7 +1042,7 @@ namespace ObsaLia
                 DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA(), set m_nGetFinalSignImageBase64DataResult = 0 !");
             }
 
-            m_nLastSignPadCommandID = Encoding.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA;
+            m_nLastSignPadCommandID = CommandID.CMDID_GET_FINAL_SIGN_IMAGE_BASE64_DATA;
         }
 
         public static void SignPad_UpdateCommandResult_CMDID_GET_SIGN_IMAGE_BASE64_DATA(string strSignImageBase64Data, string strPDFBase64Data, 
@@ -1070,16 +1070,16 @@ namespace ObsaLia
                 DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_GET_SIGN_IMAGE_BASE64_DATA(), set m_nGetSignImageBase64DataResult = 0 !");
             }
 
-            m_nLastSignPadCommandID = Encoding.CMDID_GET_SIGN_IMAGE_BASE64_DATA;
+            m_nLastSignPadCommandID = CommandID.CMDID_GET_SIGN_IMAGE_BASE64_DATA;
         }
 
         public static void SignPad_UpdateCommandResult_CMDID_SIGN_COMPLETED()
         {
             DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_SIGN_COMPLETED() enter...");
 
-            m_nLastSignPadCommandID = Encoding.CMDID_SIGN_COMPLETED;
+            m_nLastSignPadCommandID = CommandID.CMDID_SIGN_COMPLETED;
             m_nGetSignCompletedResult = 1;
-            m_nLastConsoleCommandID = Encoding.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
+            m_nLastConsoleCommandID = CommandID.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
             m_nGetPushWebPageToSignPadResult = 3;
         }
 
@@ -1104,7 +1104,7 @@ namespace ObsaLia
                 m_nGetMultiSignImageBase64DataResult = 0;
             }
 
-            m_nLastSignPadCommandID = Encoding.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA;
+            m_nLastSignPadCommandID = CommandID.CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA;
         }
 
         public static void SignPad_UpdateCommandResult_CMDID_DELETE_LOCAL_FILE(bool bResult)
@@ -1124,7 +1124,7 @@ namespace ObsaLia
             DebugWriter.WriteLog("SignPad_UpdateCommandResult_CMDID_MULTI_SIGN_COMPLETED() enter, " + strInfo);
 
 
-            m_nLastSignPadCommandID = Encoding.CMDID_MULTI_SIGN_COMPLETED;
+            m_nLastSignPadCommandID = CommandID.CMDID_MULTI_SIGN_COMPLETED;
             m_nGetMultiSignCompletedResult = 1;
             if (!string.IsNullOrEmpty(strPDFBase64Data))
             {
@@ -1135,7 +1135,7 @@ namespace ObsaLia
                 m_strPDFBase64Data = string.Empty;
             }
 
-            m_nLastConsoleCommandID = Encoding.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
+            m_nLastConsoleCommandID = CommandID.CMDID_PUSH_WEBPAGE_TO_SIGNPAD;
             m_nGetPushWebPageToSignPadResult = 4;
         }
     }

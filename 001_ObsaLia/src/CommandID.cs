@@ -4,7 +4,7 @@ namespace ObsaLia
     /// Command ids of the web page's JSON commands, as int constants for SignObjManager's switches;
     /// their values are those of MainWindow.CMDIDList, which MainWindow switches on.
     /// </summary>
-    class Encoding
+    class CommandID
     {
         public const int CMDID_INITIAL = (int)MainWindow.CMDIDList.CMDID_INITIAL;
         public const int CMDID_GET_VERSION = (int)MainWindow.CMDIDList.CMDID_GET_VERSION;
