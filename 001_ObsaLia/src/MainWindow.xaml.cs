@@ -1324,7 +1324,7 @@ namespace ObsaLia
         private void MMFWriteRequestCmdParameters(string strData)
         {
             if (m_MMF_RequestCmdParameters == null)
-                m_MMF_RequestCmdParameters = MemoryMappedFile.CreateNew("DalvoRoMgr_RequestCmdParameters", 1024);
+                m_MMF_RequestCmdParameters = MemoryMappedFile.CreateNew("DalvoRoMgr_RequestCmdParameters", MMF_REQUEST_CMD_PARAMETERS_MAX_SIZE);
             if (m_MMVAccessor_RequestCmdParameters == null)
                 m_MMVAccessor_RequestCmdParameters = m_MMF_RequestCmdParameters.CreateViewAccessor();
             if ((m_MMF_RequestCmdParameters != null) && (m_MMVAccessor_RequestCmdParameters != null))
@@ -1480,7 +1480,7 @@ namespace ObsaLia
                             }
                             else if (signInkData.nState == TELRARIX_LD1000_PENMOVE)
                             {
-                                if (nPenStyle == 2)
+                                if (nPenStyle == PEN_STYLE_FIX)
                                     dblCurrentPenWidth = nPenWidthLevel * 2.5;
                                 else
                                     dblCurrentPenWidth = ((currentSignCanvasObj.nLastPressure + signInkData.nPressure) * 1.5 * nPenWidthLevel) / m_nSignPadMaxPressure;
@@ -2062,7 +2062,7 @@ namespace ObsaLia
                             }
                             else if (signInkData.nState == TELRARIX_LD1000_PENMOVE)
                             {
-                                if (nPenStyle == 2)
+                                if (nPenStyle == PEN_STYLE_FIX)
                                     dblCurrentPenWidth = nPenWidthLevel * 2;
                                 else
                                     dblCurrentPenWidth = ((currentSignCanvasObj.nLastPressure + signInkData.nPressure) * 1.25 * nPenWidthLevel) / m_nSignPadMaxPressure;

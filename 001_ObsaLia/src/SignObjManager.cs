@@ -12,8 +12,8 @@ namespace ObsaLia
     class SignObjManager
     {
         private static IntPtr m_hMainWnd = IntPtr.Zero;
-        private static Int32 m_nLastConsoleCommandID = -9999;
-        public static Int32 m_nLastSignPadCommandID = -9999;
+        private static Int32 m_nLastConsoleCommandID = (int)MainWindow.CMDIDList.CMDID_UNKNOWN;
+        public static Int32 m_nLastSignPadCommandID = (int)MainWindow.CMDIDList.CMDID_UNKNOWN;
 
         private static int m_nSignPadConnected = -1;//-1 for Processing, 0 for Failed, 1 for Success
         public static int m_nPushWebPageType = 0;
@@ -155,9 +155,9 @@ namespace ObsaLia
             }
 
             if (bSetMainEvent)
-                MainWindow.PostMessage(m_hMainWnd, 1125u, (IntPtr)nCommand, IntPtr.Zero);
+                MainWindow.PostMessage(m_hMainWnd, MainWindow.UDM_REQUEST_FROM_HTTP_AND_NEED_TO_REQUEST_DALVOROMGR, (IntPtr)nCommand, IntPtr.Zero);
             else
-                MainWindow.PostMessage(m_hMainWnd, 1124u, (IntPtr)nCommand, IntPtr.Zero);
+                MainWindow.PostMessage(m_hMainWnd, MainWindow.UDM_REQUEST_FROM_HTTP, (IntPtr)nCommand, IntPtr.Zero);
 
             DebugWriter.WriteLog("Console_Command() - leave with bRet = " + bRet);
             return bRet;
@@ -428,7 +428,7 @@ namespace ObsaLia
                 default:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
-                        dalvoRoEvent.Command = -9999;
+                        dalvoRoEvent.Command = (int)MainWindow.CMDIDList.CMDID_UNKNOWN;
 
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
@@ -477,10 +477,10 @@ namespace ObsaLia
                         DebugWriter.WriteLog("SignPad_Command(), Rx CMDID_UPDATE_SIGN_CANVAS_INFO...");
                         _RxUpdateSignCanvasInfo pushUpdateSignCanvasInfo = JsonConvert.DeserializeObject<_RxUpdateSignCanvasInfo>(jsondata);
                         Int32 nID = pushUpdateSignCanvasInfo.Data.ID;
-                        Int32 nPenWidthLevel = Math.Max(1,
-                            Math.Min(10, pushUpdateSignCanvasInfo.Data.PenWidthLevel));
-                        Int32 nPenStyle = Math.Max(1, 
-                            Math.Min(2, pushUpdateSignCanvasInfo.Data.PenStyle));
+                        Int32 nPenWidthLevel = Math.Max(MainWindow.MIN_PEN_WIDTH_LEVEL,
+                            Math.Min(MainWindow.MAX_PEN_WIDTH_LEVEL, pushUpdateSignCanvasInfo.Data.PenWidthLevel));
+                        Int32 nPenStyle = Math.Max(MainWindow.MIN_PEN_STYLE, 
+                            Math.Min(MainWindow.MAX_PEN_STYLE, pushUpdateSignCanvasInfo.Data.PenStyle));
 
                         Point LeftTopPosition = pushUpdateSignCanvasInfo.Data.LeftTopPosition;
                         Int32 nLeft = (Int32)LeftTopPosition.X;
@@ -612,11 +612,11 @@ namespace ObsaLia
             if(bRet)
             {
                 if (bSetMainEvent)
-                    MainWindow.PostMessage(m_hMainWnd, 1125u, (IntPtr)nCommand, IntPtr.Zero);
+                    MainWindow.PostMessage(m_hMainWnd, MainWindow.UDM_REQUEST_FROM_HTTP_AND_NEED_TO_REQUEST_DALVOROMGR, (IntPtr)nCommand, IntPtr.Zero);
                 else if (bSetSignPadEvent)
-                    MainWindow.PostMessage(m_hMainWnd, 1126u, (IntPtr)nCommand, IntPtr.Zero);
+                    MainWindow.PostMessage(m_hMainWnd, MainWindow.UDM_REQUEST_FROM_HTTP_AND_BACK_TO_CONSOLE_WEB_PAGE, (IntPtr)nCommand, IntPtr.Zero);
                 else
-                    MainWindow.PostMessage(m_hMainWnd, 1124u, (IntPtr)nCommand, IntPtr.Zero);
+                    MainWindow.PostMessage(m_hMainWnd, MainWindow.UDM_REQUEST_FROM_HTTP, (IntPtr)nCommand, IntPtr.Zero);
             }
 
             DebugWriter.WriteLog("SignPad_Command() - leave with bRet = " + bRet);
@@ -907,7 +907,7 @@ namespace ObsaLia
                 default:
                     {
                         DalvoRoEvent dalvoRoEvent = new DalvoRoEvent();
-                        dalvoRoEvent.Command = -9999;
+                        dalvoRoEvent.Command = (int)MainWindow.CMDIDList.CMDID_UNKNOWN;
 
                         jsondata = JsonConvert.SerializeObject(dalvoRoEvent);
                     }
