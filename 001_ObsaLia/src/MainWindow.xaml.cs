@@ -1098,16 +1098,16 @@ namespace ObsaLia
                         if (sErrorID == 0)
                         {
                             m_strPDFBase64Data = GetBase64DataFromFilePath(m_strOutputSignPDFFilePath);
-                            if (m_nCMDID_SaveWebPageAsPDFFile == RESPONSE_CMD_ID_CLEAR_SIGN_CANVAS_OBJ_DATA)
+                            if (m_nCMDID_SaveWebPageAsPDFFile == (int)CMDIDList.CMDID_MULTI_SIGN_COMPLETED)
                                 SignObjManager.SignPad_UpdateCommandResult_CMDID_MULTI_SIGN_COMPLETED(m_strPDFBase64Data);
-                            else if (m_nCMDID_SaveWebPageAsPDFFile == RESPONSE_CMD_ID_HIDE_WEB_PAGE)
+                            else if (m_nCMDID_SaveWebPageAsPDFFile == (int)CMDIDList.CMDID_GET_SIGN_IMAGE_BASE64_DATA)
                                 SignObjManager.SignPad_UpdateCommandResult_CMDID_GET_SIGN_IMAGE_BASE64_DATA(m_strSignImageBase64Data, m_strPDFBase64Data, m_strSignSVGImageBase64Data, m_strFPFeatureBase64Data);
                         }
                         else
                         {
-                            if (m_nCMDID_SaveWebPageAsPDFFile == RESPONSE_CMD_ID_CLEAR_SIGN_CANVAS_OBJ_DATA)
+                            if (m_nCMDID_SaveWebPageAsPDFFile == (int)CMDIDList.CMDID_MULTI_SIGN_COMPLETED)
                                 SignObjManager.SignPad_UpdateCommandResult_CMDID_MULTI_SIGN_COMPLETED(string.Empty);
-                            else if (m_nCMDID_SaveWebPageAsPDFFile == RESPONSE_CMD_ID_HIDE_WEB_PAGE)
+                            else if (m_nCMDID_SaveWebPageAsPDFFile == (int)CMDIDList.CMDID_GET_SIGN_IMAGE_BASE64_DATA)
                                 SignObjManager.SignPad_UpdateCommandResult_CMDID_GET_SIGN_IMAGE_BASE64_DATA(m_strSignImageBase64Data, string.Empty, m_strSignSVGImageBase64Data, m_strFPFeatureBase64Data);
                         }
                         File.Delete(m_strOutputSignPDFFilePath);
@@ -1671,8 +1671,8 @@ namespace ObsaLia
                                 DebugWriter.WriteLog("ProcessRequestFromHttp(), m_bEnableCurrentWebPageSavedAsPDFBase64Data == true");
                                 m_strOutputSignPDFFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                                 m_strOutputSignPDFFilePath += @"\pptempsign.pdf";
-                                m_nCMDID_SaveWebPageAsPDFFile = RESPONSE_CMD_ID_HIDE_WEB_PAGE;
-                                PostMessage(m_MainWndHandle, UDM_REQUEST_FROM_HTTP_AND_NEED_TO_REQUEST_DALVOROMGR, (IntPtr)RESPONSE_CMD_ID_GET_FP_IMAGE, IntPtr.Zero);
+                                m_nCMDID_SaveWebPageAsPDFFile = (int)CMDIDList.CMDID_GET_SIGN_IMAGE_BASE64_DATA;
+                                PostMessage(m_MainWndHandle, UDM_REQUEST_FROM_HTTP_AND_NEED_TO_REQUEST_DALVOROMGR, (IntPtr)CMDIDList.CMDID_SAVE_WEBPAGE_AS_PDF_FILE, IntPtr.Zero);
                             }
                             else
                             {
@@ -1753,8 +1753,8 @@ namespace ObsaLia
                             DebugWriter.WriteLog("ProcessRequestFromHttp(), going to save web page as pdf file...");
                             m_strOutputSignPDFFilePath = Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData);
                             m_strOutputSignPDFFilePath += @"\pptempsign.pdf";
-                            m_nCMDID_SaveWebPageAsPDFFile = RESPONSE_CMD_ID_CLEAR_SIGN_CANVAS_OBJ_DATA;
-                            PostMessage(m_MainWndHandle, UDM_REQUEST_FROM_HTTP_AND_NEED_TO_REQUEST_DALVOROMGR, (IntPtr)RESPONSE_CMD_ID_GET_FP_IMAGE, IntPtr.Zero);
+                            m_nCMDID_SaveWebPageAsPDFFile = (int)CMDIDList.CMDID_MULTI_SIGN_COMPLETED;
+                            PostMessage(m_MainWndHandle, UDM_REQUEST_FROM_HTTP_AND_NEED_TO_REQUEST_DALVOROMGR, (IntPtr)CMDIDList.CMDID_SAVE_WEBPAGE_AS_PDF_FILE, IntPtr.Zero);
                         }
                         else
                             SignObjManager.SignPad_UpdateCommandResult_CMDID_MULTI_SIGN_COMPLETED(string.Empty);
