@@ -1612,31 +1612,24 @@ namespace ObsaLia
         private void ProcessSignDataFromDalvoRoMgr(IntPtr wParam, IntPtr lParam)
         {
             int nX = wParam.ToInt32();
-            int nY = (int)(nX >> 16);
+            int nY = nX >> 16;
             nX = nX & 0x0000FFFF;
 
-            int nWParam = lParam.ToInt32();
-            int n1 = (int)(nWParam >> 16);
+            int nLParam = lParam.ToInt32();
+            int nUIDAndState = nLParam >> 16;
 
-            int nA = (int)(n1 >> 8);
-            int nS = (int)(n1 & 0x000000FF);
+            int nSignCanvasUID = nUIDAndState >> 8;
+            int nState = nUIDAndState & 0x000000FF;
 
-            int nZ = (int)(nWParam & 0x0000FFFF);
+            int nPressure = nLParam & 0x0000FFFF;
 
-            int nIndex = GetIndexInSignCanvasObjList(nA);
+            int nIndex = GetIndexInSignCanvasObjList(nSignCanvasUID);
             if (nIndex >= 0)
             {
-                _RenderUsedSignInkData renderUsedSignInkData = new _RenderUsedSignInkData();
-                renderUsedSignInkData.nUID = nA;
-                renderUsedSignInkData.nX = nX;
-                renderUsedSignInkData.nY = nY;
-                renderUsedSignInkData.nPressure = nZ;
-                renderUsedSignInkData.nState = nS;
-
                 _SignCanvasObj currentSignCanvasObj = m_SignCanvasObjList[nIndex];
                 if (currentSignCanvasObj.signDataList == null)
                     currentSignCanvasObj.signDataList = new List<_SignInkData>();
-                currentSignCanvasObj.signDataList.Add(new _SignInkData { nX = nX, nY = nY, nPressure = nZ, nState = nS });
+                currentSignCanvasObj.signDataList.Add(new _SignInkData { nX = nX, nY = nY, nPressure = nPressure, nState = nState });
                 m_SignCanvasObjList[nIndex] = currentSignCanvasObj;
             }
         }
