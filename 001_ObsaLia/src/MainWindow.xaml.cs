@@ -334,8 +334,7 @@ namespace ObsaLia
             // Set Windows parent, for message handling on JavaScript !
             SignObjManager.SetWindowHandle(m_MainWndHandle);
 
-            uint uiRWM_FORCIBLY_SHUTDOWN = RWM_FORCIBLY_SHUTDOWN;
-            DebugWriter.WriteLog("Window_Loaded(), uiRWM_FORCIBLY_SHUTDOWN  == " + uiRWM_FORCIBLY_SHUTDOWN.ToString("X"));
+            DebugWriter.WriteLog("Window_Loaded(), uiRWM_FORCIBLY_SHUTDOWN  == " + RWM_FORCIBLY_SHUTDOWN.ToString("X"));
 
             DebugWriter.WriteLog("Window_Loaded(), IsVisible=" + this.IsVisible.ToString());
 
@@ -902,9 +901,6 @@ namespace ObsaLia
                         int nSignCanvasRectHeight = SignObjManager.m_currentUpdateSignCanvasInfo.Data.Height;
 
                         var osVersion = Environment.OSVersion;
-                        bool bIsWindows7 = (osVersion.Version.Major == 6) && (osVersion.Version.Minor == 1);
-                        bool bIsWindows8 = (osVersion.Version.Major == 6) && (osVersion.Version.Minor == 2);
-                        bool bIsWindows81 = (osVersion.Version.Major == 6) && (osVersion.Version.Minor == 3);
                         bool bIsWindows10 = (osVersion.Version.Major == 10) && (osVersion.Version.Minor == 0);
                         if ((nSignCanvasRectLeft > 0) && (nSignCanvasRectTop > 0) && (nSignCanvasRectWidth > 0) && (nSignCanvasRectHeight > 0))
                         {
@@ -1093,7 +1089,6 @@ namespace ObsaLia
                 case RESPONSE_CMD_ID_SAVEASPDF:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_SAVEASPDF");
-                        string strSaveAsPDFwithErr = "Save As PDF With Error ID : " + sErrorID.ToString();
                         DebugWriter.WriteLog(string.Format("sErrorID={0}, m_nCMDID_SaveWebPageAsPDFFile={1}, m_strOutputSignPDFFilePath={2}", sErrorID, m_nCMDID_SaveWebPageAsPDFFile, m_strOutputSignPDFFilePath));
                         if (sErrorID == 0)
                         {
@@ -1140,7 +1135,6 @@ namespace ObsaLia
                         if (sErrorID == 0)
                         {
                             DalvoRoMgr_ResponseResults webSignMgrResults = JsonConvert.DeserializeObject<DalvoRoMgr_ResponseResults>(MMFReadResponseCmdResults());
-                            int nResponseCmdID = webSignMgrResults.nCmdID;
                             strSignPadID = webSignMgrResults.strResult1;
                         }
 
@@ -1151,7 +1145,6 @@ namespace ObsaLia
                 case RESPONSE_CMD_ID_UPDATE_SIGN_CANVAS_RECT:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_UPDATE_SIGN_CANVAS_RECT");
-                        string strRes = "Update Sign Canvas Rect With Error ID : " + sErrorID.ToString();
                         bool bSuccess = false;
                         if (sErrorID == 0)
                             bSuccess = true;
@@ -1161,14 +1154,12 @@ namespace ObsaLia
                 case RESPONSE_CMD_ID_HIDE_WEB_PAGE:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_HIDE_WEB_PAGE");
-                        string strRes = "Hide Web Page With Error ID : " + sErrorID.ToString();
                         SignObjManager.Console_UpdateCommandResult_CMDID_UNINITIAL();
                     }
                     break;
                 case RESPONSE_CMD_ID_ENABLE_SIGNPAD_MOUSE:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_ENABLE_SIGNPAD_MOUSE");
-                        string strRes = "Enable SignPad Mouse With Error ID : " + sErrorID.ToString();
                         bool bSuccess = false;
                         if (sErrorID == 0)
                             bSuccess = true;
@@ -1178,7 +1169,6 @@ namespace ObsaLia
                 case RESPONSE_CMD_ID_CLEAR_SIGN_CANVAS_OBJ_DATA:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_CLEAR_SIGN_CANVAS_OBJ_DATA");
-                        string strRes = "Clear Sign Canvas Obj Data With Error ID : " + sErrorID.ToString();
                         SignObjManager.SignPad_UpdateCommandResult_CMDID_CLEAR_SIGN_CANVAS_DATA(sErrorID);
                         m_strSignImageBase64Data = string.Empty;
                         m_strSignSVGImageBase64Data = string.Empty;
@@ -1201,7 +1191,6 @@ namespace ObsaLia
                                     File.Delete(m_strFPRedImageFilePath);
 
                                 DalvoRoMgr_ResponseResults webSignMgrResults = JsonConvert.DeserializeObject<DalvoRoMgr_ResponseResults>(MMFReadResponseCmdResults());
-                                int nResponseCmdID = webSignMgrResults.nCmdID;
                                 m_strFPRedImageFilePath = webSignMgrResults.strResult1;
                                 m_strFPFeatureBase64Data = webSignMgrResults.strResult2;
 
@@ -1213,7 +1202,6 @@ namespace ObsaLia
                 case RESPONSE_CMD_ID_GET_FINAL_SIGN_IMAGE_BASE64_DATA:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_GET_FINAL_SIGN_IMAGE_BASE64_DATA");
-                        string strRes = "Get final sign image base64 data With Error ID : " + sErrorID.ToString();
                         if (sErrorID == 0)
                         {
                             string strOutputSignCanvasImageFilePath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -1230,7 +1218,6 @@ namespace ObsaLia
                 case RESPONSE_CMD_ID_GET_SIGN_IMAGE_BASE64_DATA:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_GET_SIGN_IMAGE_BASE64_DATA");
-                        string strRes = "Get sign image base64 data With Error ID : " + sErrorID.ToString();
                         string strOutputSignCanvasImageFilePath = string.Empty;
                         string strPPSVGMgrSVGFilePath = string.Empty;
                         string strOutputSignImageFilePath = string.Empty;
@@ -1251,7 +1238,6 @@ namespace ObsaLia
                             strPPSVGMgrSVGFilePath += @"\pptempsign.svg";
                             m_strSignSVGImageBase64Data = GetBase64DataFromFilePath(strPPSVGMgrSVGFilePath);
                             DalvoRoMgr_ResponseResults webSignMgrResults = JsonConvert.DeserializeObject<DalvoRoMgr_ResponseResults>(MMFReadResponseCmdResults());
-                            int nResponseCmdID = webSignMgrResults.nCmdID;
                             m_strFPFeatureBase64Data = webSignMgrResults.strResult1;
 
                             SignObjManager.SignPad_UpdateCommandResult_CMDID_GET_SIGN_IMAGE_BASE64_DATA(m_strSignImageBase64Data, m_strPDFBase64Data, m_strSignSVGImageBase64Data, m_strFPFeatureBase64Data);
@@ -1275,7 +1261,6 @@ namespace ObsaLia
                 case RESPONSE_CMD_ID_GET_MULTI_SIGN_IMAGE_BASE64_DATA:
                     {
                         DebugWriter.WriteLog("ProcessResponseCmdFromDalvoRoMgr(), Rx RESPONSE_CMD_ID_GET_MULTI_SIGN_IMAGE_BASE64_DATA");
-                        string strRes = "Get multi sign image base64 data With Error ID : " + sErrorID.ToString();
                         string strOutputSignCanvasImageFilePath = string.Empty;
                         string strPPSVGMgrSVGFilePath = string.Empty;
                         string strOutputSignImageFilePath = string.Empty;
@@ -1295,7 +1280,6 @@ namespace ObsaLia
                             strPPSVGMgrSVGFilePath += @"\pptempsign.svg";
                             m_strSignSVGImageBase64Data = GetBase64DataFromFilePath(strPPSVGMgrSVGFilePath);
                             DalvoRoMgr_ResponseResults webSignMgrResults = JsonConvert.DeserializeObject<DalvoRoMgr_ResponseResults>(MMFReadResponseCmdResults());
-                            int nResponseCmdID = webSignMgrResults.nCmdID;
                             m_strFPFeatureBase64Data = webSignMgrResults.strResult1;
 
                             SignObjManager.SignPad_UpdateCommandResult_CMDID_GET_MULTI_SIGN_IMAGE_BASE64_DATA(m_strSignImageBase64Data, m_strSignSVGImageBase64Data, m_strFPFeatureBase64Data);

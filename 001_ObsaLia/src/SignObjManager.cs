@@ -87,7 +87,6 @@ namespace ObsaLia
             DebugWriter.WriteLog("Console_Command() enter, jsondata = " + jsondata);
 
             bool bRet = true;
-            string jsondata2 = string.Empty;
 
             bool bSetMainEvent = false;
 
