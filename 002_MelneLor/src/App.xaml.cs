@@ -83,22 +83,20 @@ namespace MelneLor
             // the mutex without blocking, so it is owned once and one release frees it.
             using (mutex = new Mutex(false, mutexName))
             {
-                bool takenOwnerShip;
+                bool heldByAnotherInstance;
                 try
                 {
-                    // takenOwnerShip is true when the wait fails, meaning another instance holds
-                    // the mutex. The name reads the opposite way.
-                    takenOwnerShip = !mutex.WaitOne(TimeSpan.Zero, true);
+                    heldByAnotherInstance = !mutex.WaitOne(TimeSpan.Zero, true);
                 }
                 catch (AbandonedMutexException ex)
                 {
                     WriteLog(LOG_LEVEL.LL_ERROR, "AbandonedMutexException: " + ex);
                     // An abandoned mutex is owned by this thread after the exception, so startup
                     // continues.
-                    takenOwnerShip = false;
+                    heldByAnotherInstance = false;
                 }
 
-                if (takenOwnerShip)
+                if (heldByAnotherInstance)
                 {
                     WriteLog(LOG_LEVEL.LL_SUB_FUNC, "Cannot get mutex. App will close.");
                     this.Shutdown(-1);

@@ -111,7 +111,7 @@ namespace MelneLor
 			myWsServer = new MyWSServer();
 			myWsServer.Initial = Initial;
 			myWsServer.UnInitial = UnInitial;
-			myWsServer.GetSerial = GetSetial;
+			myWsServer.GetSerial = GetSerial;
 			myWsServer.GetVersion = GetVersion;
 			myWsServer.SetLogoImage = SetLogoImage;
 			myWsServer.StartSign = StartSign;
@@ -223,7 +223,7 @@ namespace MelneLor
 			return ver;
 		}
 
-		private string GetSetial()
+		private string GetSerial()
 		{
 			var serial = ((LD1000Control)signClient).PPLD1000_GetSerial();
 			return serial;

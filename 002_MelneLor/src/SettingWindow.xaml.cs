@@ -137,11 +137,11 @@ namespace MelneLor
                         // The settings are saved before the elevated copy starts, so it reads them.
                         // The mutex is released and Shutdown comes only after StartAdmin, so a
                         // failed or cancelled elevation leaves this instance running and holding it.
-                        App aa = Application.Current as App;
+                        App app = Application.Current as App;
                         Settings.Default.Save();
                         Globals.StartAdmin();
-                        aa.ForceReleaseMutex();
-                        aa.Shutdown(0);
+                        app.ForceReleaseMutex();
+                        app.Shutdown(0);
                     }
                     catch (Win32Exception ex)
                     {

@@ -60,9 +60,9 @@ namespace MelneLor
 
             if (FingerprintColors != null)
             {
-                foreach (string aa in FingerprintColors)
+                foreach (string htmlColor in FingerprintColors)
                 {
-                    fingerprintColor.Add(System.Drawing.ColorTranslator.FromHtml(aa));
+                    fingerprintColor.Add(System.Drawing.ColorTranslator.FromHtml(htmlColor));
                 }
             }
             else
