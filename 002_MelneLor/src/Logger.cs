@@ -102,7 +102,7 @@ namespace MelneLor
 
         public static bool WriteLevel(LOG_LEVEL level)
         {
-            if ((int)level > (int)LOG_LEVEL.LL_TRACE_LOG || (int)level < (int)LOG_LEVEL.LL_SERIOUS_ERROR)
+            if (level > LOG_LEVEL.LL_TRACE_LOG || level < LOG_LEVEL.LL_SERIOUS_ERROR)
             {
                 return false;
             }
@@ -112,7 +112,7 @@ namespace MelneLor
                 RegistryKey hkcu = Registry.CurrentUser.OpenSubKey(SUBKEY_PATH, writable: true);    // register only in current user
                 if (hkcu != null)
                 {
-                    hkcu.SetValue("LogLevel", (int)level_i);              // registry key is DWORD type
+                    hkcu.SetValue("LogLevel", level_i);              // registry key is DWORD type
                     hkcu.Close();
                     hkcu.Dispose();
                 }
@@ -121,7 +121,7 @@ namespace MelneLor
                     hkcu = Registry.CurrentUser.CreateSubKey(SUBKEY_PATH, RegistryKeyPermissionCheck.ReadWriteSubTree);
                     if (hkcu != null)
                     {
-                        hkcu.SetValue("LogLevel", (int)level_i, RegistryValueKind.DWord);
+                        hkcu.SetValue("LogLevel", level_i, RegistryValueKind.DWord);
                         hkcu.Close();
                         hkcu.Dispose();
                     }

@@ -219,14 +219,12 @@ namespace MelneLor
 
 		private string GetVersion()
 		{
-			string ver = ((LD1000Control)signClient).PPLD1000_GetVersion();
-			return ver;
+			return ((LD1000Control)signClient).PPLD1000_GetVersion();
 		}
 
 		private string GetSerial()
 		{
-			var serial = ((LD1000Control)signClient).PPLD1000_GetSerial();
-			return serial;
+			return ((LD1000Control)signClient).PPLD1000_GetSerial();
 		}
 
 		private ErrorCode SetLogoImage(string logo)

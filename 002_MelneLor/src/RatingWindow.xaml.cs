@@ -53,7 +53,7 @@ namespace MelneLor
             WindowInteropHelper helper = new WindowInteropHelper(this);
             windowHandle = helper.Handle;
 
-            int exStyle = (int)Win32.GetWindowLong(windowHandle, -20);
+            int exStyle = Win32.GetWindowLong(windowHandle, -20);
             exStyle |= 0x80;
             Win32.SetWindowLong(windowHandle, -20, (IntPtr)exStyle);
 
