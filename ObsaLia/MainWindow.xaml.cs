@@ -169,15 +169,6 @@ namespace ObsaLia
             public int nState;
         }
 
-        public struct _RenderUsedSignInkData
-        {
-            public int nUID;
-            public int nX;
-            public int nY;
-            public int nPressure;
-            public int nState;
-        }
-
         public struct _SignCanvasObj
         {
             public int nUID;
